@@ -51,6 +51,16 @@ namespace cydavia.PortalClient.Properties {
 		}
 		
 		/// <summary>
+		///   Looks up a localized resource of type System.Drawing.Bitmap.
+		/// </summary>
+		internal static System.Drawing.Bitmap folder {
+			get {
+				object obj = ResourceManager.GetObject("folder", resourceCulture);
+				return ((System.Drawing.Bitmap)(obj));
+			}
+		}
+		
+		/// <summary>
 		///   Looks up a localized resource of type System.Byte[].
 		/// </summary>
 		internal static byte[] tiff {

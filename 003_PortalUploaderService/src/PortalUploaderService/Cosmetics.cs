@@ -1,0 +1,20 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+namespace Cosmetics {
+ /// <summary>
+ /// Gibt nicht mehr benötigten Speicher frei
+ /// </summary>
+ public static class MemoryManagement {
+  [DllImport("kernel32.dll")]
+  private static extern bool SetProcessWorkingSetSize(IntPtr process, int minimumWorkingSetSize, int maximumWorkingSetSize);
+
+  public static void FlushMemory() {
+   GC.Collect();
+   GC.WaitForPendingFinalizers();
+   if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+    SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+  }
+ }
+}
