@@ -73,7 +73,7 @@ namespace cydavia.PortalClient.Tests
 					list.SelectedIndex = 0;
 					WhenOpen(f => f is PortalSettingsEditor, editor => { Find<NumericUpDown>(editor, "iInterval").Value = 60; Find<Button>(editor, "iSave").PerformClick(); });
 					Find<Button>(gui, "bEdit").PerformClick();
-					Assert.Equal(1, list.Items.Count);
+					Assert.Single(list.Items);
 				}
 			});
 			PortalSettings saved = ((PortalSettingsFile)FileBase.Load(Service.File("pu.dat"))).Settings.Single();

@@ -701,10 +701,10 @@ namespace cydavia.PortalClient
 				}
 				else
 				{
-					itc=new Regex("^.*<DataTransformation><!\\[CDATA\\[(.*)\\]\\]<\\/DataTransformation>.*$",RegexOptions.Singleline).Replace(templ,"$1");
+					itc=new Regex("^.*<DataTransformation><!\\[CDATA\\[(.*)\\]\\]><\\/DataTransformation>.*$",RegexOptions.Singleline).Replace(templ,"$1");
 					if(itc.Trim()!="")
 					{
-						sb.Append("<DataTransformation><![CDATA["+itc+"]]?></DataTransformation>\r\n");
+						sb.Append("<DataTransformation><![CDATA["+itc+"]]></DataTransformation>\r\n");
 					}
 					else
 					{
