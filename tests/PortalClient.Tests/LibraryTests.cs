@@ -86,5 +86,30 @@ namespace cydavia.PortalClient.Tests
 				GZip.Status -= handler;
 			}
 		}
+
+		[Fact]
+		public void IsolatedStorageFiles_AndLogging()
+		{
+			using (StreamWriter writer = new StreamWriter(IsolatedFileSystem.CreateFile("test.txt", true)))
+				writer.Write("Inhalt");
+			Assert.True(IsolatedFileSystem.FileExists("test.txt", true));
+			using (StreamReader reader = new StreamReader(IsolatedFileSystem.ReadFile("test.txt", true, false)))
+				Assert.Equal("Inhalt", reader.ReadToEnd());
+			Assert.True(IsolatedFileSystem.DeleteFile("test.txt", true));
+			Assert.False(IsolatedFileSystem.DeleteFile("test.txt", true));
+			Assert.Null(IsolatedFileSystem.ReadFile("test.txt", true, false));
+
+			string debug = Path.Combine(IsolatedFileSystem.AssemblyPath, "pudebug.log");
+			File.Delete(debug);
+			Logging.Write("ohne Datei");
+			Assert.False(File.Exists(debug));
+			File.WriteAllText(debug, "");
+			Logging.Write("mit Datei");
+			string log = Path.GetTempFileName();
+			Logging.Log("Eintrag", "Test", log);
+			Assert.EndsWith("\tmit Datei" + Environment.NewLine, File.ReadAllText(debug));
+			Assert.Contains("\tTest\t", File.ReadAllText(log));
+			File.Delete(debug);
+		}
 	}
 }

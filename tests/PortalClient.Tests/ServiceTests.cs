@@ -75,5 +75,16 @@ namespace cydavia.PortalClient.Tests
 			Assert.Contains("Interrupting Aktiv", log);
 			Assert.Contains("Service stopped", log);
 		}
+
+		[Fact]
+		public void FlushMemory_CollectsWhatNothingHolds()
+		{
+			WeakReference garbage = null;
+			Thread thread = new Thread(() => garbage = new WeakReference(new byte[1 << 20]));
+			thread.Start();
+			thread.Join();
+			Cosmetics.MemoryManagement.FlushMemory();
+			Assert.False(garbage.IsAlive);
+		}
 	}
 }

@@ -96,6 +96,36 @@ namespace cydavia.PortalClient.Tests
 			Assert.Contains("Anmeldung fehlgeschlagen", mail);
 		}
 
+		[Fact]
+		public void WebRequests_GoThroughTheProxyOfPortalUploaderIni()
+		{
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			string requestLine = null;
+			Thread server = new Thread(() =>
+			{
+				using (TcpClient client = proxy.AcceptTcpClient())
+				using (StreamReader reader = new StreamReader(client.GetStream()))
+				{
+					requestLine = reader.ReadLine();
+					while (reader.ReadLine() != "") { }
+					byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 9\r\n\r\nsign=true");
+					client.GetStream().Write(answer, 0, answer.Length);
+				}
+			}) { IsBackground = true };
+			server.Start();
+			ProxySettings.INI = new IniFile();
+			ProxySettings.INI["ProxyServer"] = "localhost";
+			ProxySettings.INI["ProxyPort"] = ((IPEndPoint)proxy.LocalEndpoint).Port.ToString();
+
+			Worker worker = new Worker(new PortalSettings { Name = "Proxy", ServerName = "portal.example", UseSSL = false }, null, null, null);
+			byte[] answerBody = worker.WebRequest(worker.RequestURL + "get_infos.php", worker.RequestParam);
+			proxy.Stop();
+
+			Assert.Equal("sign=true", Encoding.UTF8.GetString(answerBody));
+			Assert.StartsWith("GET http://portal.example/get_infos.php?name=&pwd=DA39A3EE5E6B4B0D3255BFEF95601890AFD80709&uploader=1&pid= ", requestLine);
+		}
+
 		/// <summary>Ein SMTP-Empfänger für genau eine Mail; gibt das Protokoll des Gesprächs zurück.</summary>
 		static string ReceiveMail(TcpListener listener)
 		{
