@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using Xunit;
 
@@ -28,6 +30,21 @@ namespace cydavia.PortalClient.Tests
 			Assert.True(settings.Equals(dat.Settings[0]));
 			Assert.Equal("geheim", settings.Password);
 			Assert.Null(loaded.GetSettingsByName("Andere"));
+
+			// Eine Datei mit einem anderen Typ als den Einstellungen wird nicht geladen
+			string foreign = Path.GetTempFileName();
+			using (MemoryStream ms = new MemoryStream())
+			{
+				new SoapFormatter().Serialize(ms, new Version(1, 2));
+				using (FileStream fs = File.Create(foreign))
+					GZip.Compress(fs, ms.ToArray());
+			}
+			Assert.Throws<SerializationException>(() => FileBase.Load(foreign));
+
+			// Scheitert das Speichern, bleibt die alte Datei erhalten
+			dat.Settings.Add(null);
+			Assert.ThrowsAny<Exception>(() => dat.Save(file));
+			Assert.Equal("geheim", ((PortalSettingsFile)FileBase.Load(file)).GetSettingsByName("Rechnungen").Password);
 		}
 
 		[Fact]

@@ -26,6 +26,8 @@ namespace cydavia.PortalClient {
     public static object SetObject(object obj) {
       MemoryStream memoryStream = new MemoryStream((byte[]) obj);
       SoapFormatter soapFormatter = new SoapFormatter();
+      soapFormatter.Binder = new SettingsBinder();
+      soapFormatter.SurrogateSelector = (SettingsBinder) soapFormatter.Binder;
       return soapFormatter.Deserialize((Stream) memoryStream);
     }
     public object GetObject() {
@@ -37,5 +39,28 @@ namespace cydavia.PortalClient {
     public virtual void GetObjectData(SerializationInfo info, StreamingContext context) {
     }
     #endregion Public Methods
+  }
+  /// <summary>
+  ///     Lets the SOAP formatter create only the types that a settings file holds. The binder resolves the
+  ///     named types; the selector is asked for every type, also for those that Mono resolves without the binder.
+  /// </summary>
+  internal class SettingsBinder : SerializationBinder, ISurrogateSelector {
+    private static readonly Type[] Allowed = { typeof(PortalSettingsFile), typeof(PortalSettings), typeof(object[]), typeof(byte[]), typeof(string), typeof(bool), typeof(int) };
+    public override Type BindToType(string assemblyName, string typeName) {
+      foreach (Type type in Allowed)
+        if (type.FullName == typeName) return type;
+      throw new SerializationException("Type \"" + typeName + "\" is not allowed in a settings file");
+    }
+    public ISerializationSurrogate GetSurrogate(Type type, StreamingContext context, out ISurrogateSelector selector) {
+      if (Array.IndexOf(Allowed, type) < 0)
+        throw new SerializationException("Type \"" + type.FullName + "\" is not allowed in a settings file");
+      selector = null;
+      return null;
+    }
+    public void ChainSelector(ISurrogateSelector selector) {
+    }
+    public ISurrogateSelector GetNextSelector() {
+      return null;
+    }
   }
 }

@@ -43,10 +43,18 @@ namespace cydavia.PortalClient
 		{
 			System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
 			GZip.Status += CompressingProgressChangedEventHandler;
-			System.IO.MemoryStream ms = new System.IO.MemoryStream(GZip.Decompress(fs));
-			GZip.Status -= CompressingProgressChangedEventHandler;
-			fs.Close();
-			return new System.Runtime.Serialization.Formatters.Soap.SoapFormatter().Deserialize(ms);
+			System.IO.MemoryStream ms;
+			try
+			{
+				ms = new System.IO.MemoryStream(GZip.Decompress(fs));
+			}
+			finally
+			{
+				GZip.Status -= CompressingProgressChangedEventHandler;
+				fs.Close();
+			}
+			SettingsBinder binder = new SettingsBinder();
+			return new System.Runtime.Serialization.Formatters.Soap.SoapFormatter { Binder = binder, SurrogateSelector = binder }.Deserialize(ms);
 		}
 
 		#endregion
@@ -55,11 +63,11 @@ namespace cydavia.PortalClient
 
 		public virtual void Save(string fileName)
 		{
-			if (System.IO.File.Exists(fileName))
-				System.IO.File.Delete(fileName);
 			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
 			{
 				new System.Runtime.Serialization.Formatters.Soap.SoapFormatter().Serialize(ms, this);
+				if (System.IO.File.Exists(fileName))
+					System.IO.File.Delete(fileName);
 				System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.CreateNew);
 				GZip.Status += CompressingProgressChangedEventHandler;
 				GZip.Compress(fs, ms.ToArray());
