@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Xunit;
@@ -74,6 +76,28 @@ namespace cydavia.PortalClient.Tests
 			Assert.DoesNotContain("Adding Inaktiv", log);
 			Assert.Contains("Interrupting Aktiv", log);
 			Assert.Contains("Service stopped", log);
+		}
+
+		[Fact]
+		public void Reload_StopsADisabledWorker_AndReplacesAnEditedOne_Once()
+		{
+			string source = Service.NewFolder();
+			PortalService service = Service.Start("",
+				new PortalSettings { Name = "Abschalten", SourceFolder = source, Interval = 60 },
+				new PortalSettings { Name = "Aendern", SourceFolder = source, Interval = 1 });
+			Service.WaitFor(() => Service.Log().Contains("Running Aendern again"));
+			PortalSettingsFile dat = new PortalSettingsFile();
+			dat.Settings.Add(new PortalSettings { Name = "Abschalten", SourceFolder = source, Interval = 60, Enabled = false });
+			dat.Settings.Add(new PortalSettings { Name = "Aendern", SourceFolder = source, Interval = 2 });
+			dat.Save(Service.File("pu.dat"));
+			Service.WaitFor(() => Service.Log().Contains("Interrupting Abschalten"));
+			Thread.Sleep(2500);
+
+			Worker[] workers;
+			lock (typeof(PortalService).GetField("THREADLOCK", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service))
+				workers = ((List<Worker>)typeof(PortalService).GetField("Workers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service)).ToArray();
+			Service.Stop(service);
+			Assert.Equal(new[] { "Aendern 2" }, workers.Select(w => w.Config.Name + " " + w.Config.Interval));
 		}
 
 		[Fact]

@@ -62,7 +62,10 @@ namespace cydavia.PortalClient
 			
 			ConfigTimer.Start();
 			
-			LoadConfig();
+			lock(THREADLOCK)
+			{
+				LoadConfig();
+			}
 		}
 		
 		protected override void OnStop()
@@ -71,7 +74,13 @@ namespace cydavia.PortalClient
 			
 			ConfigTimer.Stop();
 			
-			foreach(Worker worker in Workers)
+			Worker[] workers;
+			lock(THREADLOCK)
+			{
+				workers = Workers.ToArray();
+			}
+			
+			foreach(Worker worker in workers)
 			{
 				if(!worker.Interrupt)
 				{
@@ -80,7 +89,7 @@ namespace cydavia.PortalClient
 				}
 			}
 			
-			foreach(Worker worker in Workers)
+			foreach(Worker worker in workers)
 			{
 				if(worker.Running)
 				{
@@ -105,9 +114,10 @@ namespace cydavia.PortalClient
 				{
 					LoadConfig();
 					
-					Workers.Remove(worker);
+					//Hat LoadConfig den Worker schon entfernt, ist er ersetzt oder abgeschaltet
+					bool removed = Workers.Remove(worker);
 					PortalSettings newsettings = DAT.GetSettingsByName(worker.Config.Name);
-					if(newsettings != null && newsettings.Enabled)
+					if(removed && newsettings != null && newsettings.Enabled)
 					{
 						worker = new Worker(newsettings, this, LOG, DAT);
 						
@@ -125,7 +135,10 @@ namespace cydavia.PortalClient
 		{
 			ConfigTimer.Stop();
 			
-			LoadConfig();
+			lock(THREADLOCK)
+			{
+				LoadConfig();
+			}
 			
 			ConfigTimer.Start();
 		}
@@ -156,11 +169,11 @@ namespace cydavia.PortalClient
 							worknew = true;
 							foreach(Worker worker in Workers)
 							{
-								if(worker.Config.Equals(newsettings))
+								if(worker.Config.Name == newsettings.Name)
 								{
-									worknew = false;
+									worknew = !worker.Config.Equals(newsettings);
 									
-									if(newsettings.Enabled)
+									if(!worknew)
 										break;
 									
 									if(worker.Running || worker.ThreadsRunning > 0)

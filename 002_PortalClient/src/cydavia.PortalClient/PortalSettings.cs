@@ -183,6 +183,8 @@ namespace cydavia.PortalClient {
                 this.UseSSL == config.UseSSL &&
                 this.Interval == config.Interval &&
                 this.Enabled == config.Enabled &&
+                this.EnableLogging == config.EnableLogging &&
+                this.LogFile == config.LogFile &&
                 this.SourceFolder == config.SourceFolder &&
                 this.ErrorFolder == config.ErrorFolder &&
                 this.XMLSchema == config.XMLSchema &&
