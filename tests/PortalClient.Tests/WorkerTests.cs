@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using Xunit;
@@ -40,22 +41,34 @@ namespace cydavia.PortalClient.Tests
 			return port;
 		}
 
-		PortalService StartWith(string voucher, string password, string ini)
+		void WriteVoucher(string voucher, string lines)
 		{
 			File.WriteAllText(Path.Combine(source, voucher + ".pdf"), "%PDF-1.4");
-			File.WriteAllText(Path.Combine(source, voucher + ".ini"), "kdnr=K100\ntyp=RECHNUNG\nfirma=Kunde AG\nstr=Weg 2\nplz=54321\nort=Kundendorf\n" +
-				"beleg=" + voucher + "\ndatum=01.12.2026\nbrutto=119,00\npdffile=" + voucher + ".pdf\nheader.CURRENCY=EUR\npos1.POS_TEXT=Strom\npos1.POS_AMOUNT=119,00\n");
-			return Service.Start(ini, new PortalSettings
+			File.WriteAllText(Path.Combine(source, voucher + ".ini"), "kdnr=K100\ntyp=RECHNUNG\nfirma=Kunde & Söhne AG\nstr=Weg 2\nplz=54321\nort=Kundendorf\n" +
+				"beleg=" + voucher + "\ndatum=01.12.2026\nbrutto=119,00\npdffile=" + voucher + ".pdf\nheader.CURRENCY=EUR\npos1.POS_TEXT=Strom & Gas\npos1.POS_AMOUNT=119,00\n" + lines);
+		}
+
+		PortalService StartWith(string voucher, string password, string ini)
+		{
+			WriteVoucher(voucher, "");
+			return Service.Start(ini, Settings(port, password));
+		}
+
+		PortalSettings Settings(int serverPort, string password)
+		{
+			return new PortalSettings
 			{
-				Name = "Upload", ServerName = "localhost:" + port, UseSSL = false, PortalName = "demo", User = "demo", Password = password,
+				Name = "Upload", ServerName = "localhost:" + serverPort, UseSSL = false, PortalName = "demo", User = "demo", Password = password,
 				SourceFolder = source, ErrorFolder = error, XMLSchema = Service.File("XMLSchema.xml"), Interval = 60
-			});
+			};
 		}
 
 		[Fact]
 		public void Upload_SendsTheVoucherZip_AndDeletesTheSources()
 		{
-			PortalService service = StartWith("R1001", "demo", "");
+			WriteVoucher("R1001", "csvfile=R1001.csv\n");
+			File.WriteAllText(Path.Combine(source, "R1001.csv"), "Menge;Preis");
+			PortalService service = Service.Start("", Settings(port, "demo"));
 			Service.WaitFor(() => Directory.GetFiles(source).Length == 0);
 			Service.Stop(service);
 
@@ -68,9 +81,68 @@ namespace cydavia.PortalClient.Tests
 				xml.Load(archive.GetEntry("R1001.xml").Open());
 				Assert.Contains("<xsl:copy-of select=\".\"/>", xml.SelectSingleNode("//DataTransformation").InnerText);
 				Assert.Equal("R1001", xml.SelectSingleNode("//*[@itemId='VOUCHER_ID']/@value").Value);
-				Assert.Equal("Strom", xml.SelectSingleNode("//DataItem/*[@itemId='POS_TEXT']/@value").Value);
+				Assert.Equal("Strom & Gas", xml.SelectSingleNode("//DataItem/*[@itemId='POS_TEXT']/@value").Value);
 				Assert.Equal("4711", xml.SelectSingleNode("//VOUCHER_ORIGINATOR/PORTAL_BILLER_ID").InnerText);
-				Assert.Contains("SIGN=true", new StreamReader(archive.GetEntry("R1001.ini").Open()).ReadToEnd());
+				Assert.Equal("Kunde & Söhne AG", xml.SelectSingleNode("//VOUCHER_RECIPIENT/COMPANY").InnerText);
+				Assert.Equal("Kopf BELEGKOPF", xml.SelectSingleNode("//DataItemGroup/@domain").Value + " " + xml.SelectSingleNode("//DataItemGroup/@itemId").Value);
+				string ini = new StreamReader(archive.GetEntry("R1001.ini").Open()).ReadToEnd();
+				Assert.Contains("SIGN=true", ini);
+				Assert.Contains("_BELEGE.BELEGART=RECHNUNG", ini);
+				Assert.Equal("Menge;Preis", new StreamReader(archive.GetEntry("R1001.csv").Open()).ReadToEnd());
+			}
+		}
+
+		[Fact]
+		public void Stop_WhileAFileWaitsForAFreeThread_KeepsItsSources()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			ManualResetEvent release = new ManualResetEvent(false);
+			new Thread(() => HoldingPortal(listener, release)) { IsBackground = true }.Start();
+			string[] xml = new[] { "R1003", "R1004" }.Select(v => Path.Combine(Path.GetTempPath(), v + ".xml")).ToArray();
+			foreach (string file in xml)
+			{
+				File.Delete(file);
+				WriteVoucher(Path.GetFileNameWithoutExtension(file), "");
+			}
+			PortalService service = Service.Start("", Settings(((IPEndPoint)listener.LocalEndpoint).Port, "demo"));
+			Service.WaitFor(() => Service.Log().Contains("Waiting for free thread"));
+
+			Thread stop = new Thread(() => Service.Stop(service));
+			stop.Start();
+			Service.WaitFor(() => xml.Count(File.Exists) == 1);
+			string waiting = Path.GetFileNameWithoutExtension(xml.Single(x => !File.Exists(x)));
+			release.Set();
+			stop.Join();
+			listener.Stop();
+
+			Assert.Equal(new[] { waiting + ".ini", waiting + ".pdf" }, Directory.GetFiles(source).Select(Path.GetFileName).OrderBy(n => n));
+		}
+
+		/// <summary>Ein Portal, das get_infos.php gleich beantwortet und jeden Upload hält, bis release gesetzt ist.</summary>
+		static void HoldingPortal(TcpListener listener, ManualResetEvent release)
+		{
+			while (true)
+			{
+				TcpClient client;
+				try { client = listener.AcceptTcpClient(); }
+				catch (Exception) { return; }
+				new Thread(() =>
+				{
+					using (client)
+					{
+						NetworkStream stream = client.GetStream();
+						string head = "";
+						int b;
+						while (!head.EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0)
+							head += (char)b;
+						Match length = Regex.Match(head, "Content-Length: *(\\d+)", RegexOptions.IgnoreCase);
+						for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0 && stream.ReadByte() >= 0; n--) { }
+						string body = head.Contains("belegupload") && release.WaitOne() ? "[state]\nresult=true\n" : "sign=true\n[account]\nfirm=Muster\n";
+						byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+						stream.Write(answer, 0, answer.Length);
+					}
+				}) { IsBackground = true }.Start();
 			}
 		}
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Net;
+using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -280,7 +281,7 @@ namespace cydavia.PortalClient
 				upload["_BELEGE.BELEGDATUM"]=currentFile["datum"];
 				upload["_BELEGE.BRUTTOBETRAG"]=currentFile["brutto"];
 				upload["_BELEGE.BELEGNUMMER"]=currentFile["beleg"];
-				upload["_BELEGE.BELEGART"]=currentFile["beleg"];
+				upload["_BELEGE.BELEGART"]=currentFile["typ"];
 				upload["SIGN"]=(customer["sign"]=="true")?"true":"false";
 				upload.Save(Path.Combine(Path.GetTempPath(),Path.GetFileNameWithoutExtension(currentFile.FileName)+".ini"));
 
@@ -299,7 +300,7 @@ namespace cydavia.PortalClient
 						Log("Deleting existing file \""+file+"\"");
 						File.Delete(file);
 					}
-					currentFile["csvfile"]=Path.GetFileName(file);
+					currentFile["csvfile"]=file;
 					csv.Save(file);
 				}
 
@@ -318,16 +319,20 @@ namespace cydavia.PortalClient
 					Thread.Sleep(250);
 					if(Interrupt)
 					{
-						//Löschen der in der currentFile genannten Dateien
-						DeleteSource(currentFile["pdffile"]);
-						DeleteSource(currentFile["tifffile"]);
-						DeleteSource(currentFile["xmlfile"]);
-						DeleteSource(currentFile["csvfile"]);
-						DeleteSource(currentFile["zipfile"]);
+						//Löschen der in der currentFile genannten Dateien aus Temp, die Quellen bleiben für den nächsten Lauf
+						DeleteSource(Path.Combine(Path.GetTempPath(),currentFile["pdffile"]));
+						DeleteSource(Path.Combine(Path.GetTempPath(),currentFile["tifffile"]));
+						DeleteSource(Path.Combine(Path.GetTempPath(),currentFile["xmlfile"]));
+						DeleteSource(Path.Combine(Path.GetTempPath(),currentFile["csvfile"]));
+						DeleteSource(Path.Combine(Path.GetTempPath(),currentFile["zipfile"]));
 						return;
 					}
 				}
 				Log("Running upload thread...");
+				lock(THREADLOCK)
+				{
+					_ThreadsRunning++;
+				}
 				new Thread(new ThreadStart(delegate(){
 					UploadThread(f,currentFile,upload,newCust);
 				})){IsBackground=true}.Start();
@@ -365,11 +370,6 @@ namespace cydavia.PortalClient
 		/// <param name="upload"></param>
 		private void UploadThread(string f, IniFile currentFile, IniFile upload, IniFile newCust)
 		{
-			lock(THREADLOCK)
-			{
-				_ThreadsRunning++;
-			}
-
 			string zip=Path.Combine(Path.GetTempPath(),Path.GetFileNameWithoutExtension(upload.FileName)+".zip");
 			try
 			{
@@ -397,9 +397,9 @@ namespace cydavia.PortalClient
 								zip_file.AddFile(Path.Combine(Config.SourceFolder,currentFile["tifffile"]),"");
 							}
 							Log("Adding XML \""+currentFile["xmlfile"]+"\"...");
-							zip_file.AddFile(Path.Combine(Path.GetTempPath(),currentFile["xmlfile"]),"");
+							zip_file.AddFile(Path.Combine(Config.SourceFolder,currentFile["xmlfile"]),"");
 							Log("Adding CSV \""+currentFile["csvfile"]+"\"...");
-							zip_file.AddFile(Path.Combine(Path.GetTempPath(),currentFile["csvfile"]),"");
+							zip_file.AddFile(Path.Combine(Config.SourceFolder,currentFile["csvfile"]),"");
 							if(currentFile["zipfile"]!="")
 							{
 								Log("Adding ZIP \""+currentFile["zipfile"]+"\"...");
@@ -479,7 +479,7 @@ namespace cydavia.PortalClient
 					Move2Error(Path.GetFileName(f));
 					try
 					{
-						File.Exists(zip);
+						File.Delete(zip);
 					}
 					catch
 					{
@@ -518,6 +518,7 @@ namespace cydavia.PortalClient
 
 			sb.Append("<DataItemGroup domain=\"");
 			itl=new Regex("^.*(<DataItemGroup[^>]+>).*$",RegexOptions.Singleline).Replace(templ,"$1");
+			sb.Append(new Regex("^.*domain=\"([^\"]*)\".*$").Replace(itl,"$1")+"\" itemId=\"");
 			sb.Append(new Regex("^.*itemId=\"([^\"]*)\".*$").Replace(itl,"$1")+"\" displayName=\"");
 			sb.Append(new Regex("^.*displayName=\"([^\"]*)\".*$").Replace(itl,"$1")+"\" required=\"False\" changeable=\"True\">\r\n");
 
@@ -551,23 +552,23 @@ namespace cydavia.PortalClient
 						sb.Append(new Regex("^.*changeable=\"([^\"]*)\".*$").Replace(m.Value,"$1")+"\" value=\"");
 						if(currentFile.ContainsKey("header."+n))
 						{
-							sb.Append(currentFile["header."+n]);
+							sb.Append(SecurityElement.Escape(currentFile["header."+n]));
 						}
 						else
 						{
 							switch(n)
 							{
 								case "VOUCHER_ID":
-									sb.Append(upload["_BELEGE.BELEGNUMMER"]);
+									sb.Append(SecurityElement.Escape(upload["_BELEGE.BELEGNUMMER"]));
 									break;
 								case "VOUCHER_DATE":
-									sb.Append(upload["_BELEGE.BELEGDATUM"]);
+									sb.Append(SecurityElement.Escape(upload["_BELEGE.BELEGDATUM"]));
 									break;
 								case "TOTAL_AMOUNT":
-									sb.Append(upload["_BELEGE.BRUTTOBETRAG"]);
+									sb.Append(SecurityElement.Escape(upload["_BELEGE.BRUTTOBETRAG"]));
 									break;
 								case "RECIPIENT_ID":
-									sb.Append(currentFile["kdnr"]);
+									sb.Append(SecurityElement.Escape(currentFile["kdnr"]));
 									break;
 								default:
 									//Value kann leer sein, dann den Defaultwert nehmen
@@ -657,7 +658,7 @@ namespace cydavia.PortalClient
 					}
 					else
 					{
-						s=s.Replace("@@"+ids[j]+"@@",currentFile["pos"+i+"."+ids[j]]);
+						s=s.Replace("@@"+ids[j]+"@@",SecurityElement.Escape(currentFile["pos"+i+"."+ids[j]]));
 					}
 				}
 				sb.Append("<DataItem>\r\n");
@@ -669,28 +670,28 @@ namespace cydavia.PortalClient
 			sb.Append("</DataItemGroup>\r\n");
 			//Aussteller
 			sb.Append("<VOUCHER_ORIGINATOR>\r\n");
-			sb.Append("<COMPANY>"+customer["account.firm"]+"</COMPANY>\r\n");
-			sb.Append("<STREET>"+customer["account.street"]+"</STREET>\r\n");
-			sb.Append("<CITY>"+customer["account.city"]+"</CITY>\r\n");
-			sb.Append("<ZIP>"+customer["account.zip"]+"</ZIP>\r\n");
-			sb.Append("<PHONE>"+customer["account.phone"]+"</PHONE>\r\n");
-			sb.Append("<EMAIL>"+customer["account.email"]+"</EMAIL>\r\n");
-			sb.Append("<TRADE_ID alt_deu=\"Umsatzsteuernummer\">"+customer["account.ustid"]+"</TRADE_ID>\r\n");
-			sb.Append("<TAX_NUMBER alt_deu=\"Steuernummer\">"+customer["account.stnr"]+"</TAX_NUMBER>\r\n");
-			sb.Append("<BUSINESS_REGISTRATION_NUMBER alt_deu=\"Handelsregisternummer\">"+customer["account.hrb"]+"</BUSINESS_REGISTRATION_NUMBER>\r\n");
-			sb.Append("<PORTAL_BILLER_ID>"+customer["account.portalid"]+"</PORTAL_BILLER_ID>\r\n");
+			sb.Append("<COMPANY>"+SecurityElement.Escape(customer["account.firm"])+"</COMPANY>\r\n");
+			sb.Append("<STREET>"+SecurityElement.Escape(customer["account.street"])+"</STREET>\r\n");
+			sb.Append("<CITY>"+SecurityElement.Escape(customer["account.city"])+"</CITY>\r\n");
+			sb.Append("<ZIP>"+SecurityElement.Escape(customer["account.zip"])+"</ZIP>\r\n");
+			sb.Append("<PHONE>"+SecurityElement.Escape(customer["account.phone"])+"</PHONE>\r\n");
+			sb.Append("<EMAIL>"+SecurityElement.Escape(customer["account.email"])+"</EMAIL>\r\n");
+			sb.Append("<TRADE_ID alt_deu=\"Umsatzsteuernummer\">"+SecurityElement.Escape(customer["account.ustid"])+"</TRADE_ID>\r\n");
+			sb.Append("<TAX_NUMBER alt_deu=\"Steuernummer\">"+SecurityElement.Escape(customer["account.stnr"])+"</TAX_NUMBER>\r\n");
+			sb.Append("<BUSINESS_REGISTRATION_NUMBER alt_deu=\"Handelsregisternummer\">"+SecurityElement.Escape(customer["account.hrb"])+"</BUSINESS_REGISTRATION_NUMBER>\r\n");
+			sb.Append("<PORTAL_BILLER_ID>"+SecurityElement.Escape(customer["account.portalid"])+"</PORTAL_BILLER_ID>\r\n");
 			sb.Append("<PORTAL_URL>"+Config.ServerName+"/"+Config.PortalName+"</PORTAL_URL>\r\n");
 			sb.Append("</VOUCHER_ORIGINATOR>\r\n");
 			//Empfänger
 			sb.Append("<VOUCHER_RECIPIENT>\r\n");
-			sb.Append("<COMPANY>"+currentFile["firma"]+"</COMPANY>\r\n");
-			sb.Append("<STREET>"+currentFile["str"]+"</STREET>\r\n");
-			sb.Append("<CITY>"+currentFile["ort"]+"</CITY>\r\n");
-			sb.Append("<ZIP>"+currentFile["plz"]+"</ZIP>\r\n");
-			sb.Append("<PHONE>"+currentFile["tel"]+"</PHONE>\r\n");
-			sb.Append("<EMAIL>"+currentFile["email"]+"</EMAIL>\r\n");
-			sb.Append("<TAX_NUMBER alt_deu=\"Steuernummer\">"+currentFile["ustid"]+"</TAX_NUMBER>\r\n");
-			sb.Append("<BUSINESS_REGISTRATION_NUMBER alt_deu=\"Handelsregisternummer\">"+currentFile["hrb"]+"</BUSINESS_REGISTRATION_NUMBER>\r\n");
+			sb.Append("<COMPANY>"+SecurityElement.Escape(currentFile["firma"])+"</COMPANY>\r\n");
+			sb.Append("<STREET>"+SecurityElement.Escape(currentFile["str"])+"</STREET>\r\n");
+			sb.Append("<CITY>"+SecurityElement.Escape(currentFile["ort"])+"</CITY>\r\n");
+			sb.Append("<ZIP>"+SecurityElement.Escape(currentFile["plz"])+"</ZIP>\r\n");
+			sb.Append("<PHONE>"+SecurityElement.Escape(currentFile["tel"])+"</PHONE>\r\n");
+			sb.Append("<EMAIL>"+SecurityElement.Escape(currentFile["email"])+"</EMAIL>\r\n");
+			sb.Append("<TRADE_ID alt_deu=\"Umsatzsteuernummer\">"+SecurityElement.Escape(currentFile["ustid"])+"</TRADE_ID>\r\n");
+			sb.Append("<BUSINESS_REGISTRATION_NUMBER alt_deu=\"Handelsregisternummer\">"+SecurityElement.Escape(currentFile["hrb"])+"</BUSINESS_REGISTRATION_NUMBER>\r\n");
 			sb.Append("</VOUCHER_RECIPIENT>\r\n");
 			//DataTransformation
 			if(templ.Contains("<DataTransformation"))
@@ -717,7 +718,7 @@ namespace cydavia.PortalClient
 
 			//xml-Datei schreiben
 			string file=Path.Combine(Path.GetTempPath(),Path.GetFileNameWithoutExtension(currentFile.FileName)+".xml");
-			currentFile["xmlfile"]=Path.GetFileName(file);
+			currentFile["xmlfile"]=file;
 			if(File.Exists(file))
 			{
 				Log("Deleting existing file \""+file+"\"");
