@@ -45,7 +45,7 @@ namespace cydavia.PortalClient
 				}
 				tb[tp] = (byte)t;
 			}
-			return String2base64(System.Text.Encoding.Unicode.GetString(tb));
+			return Convert.ToBase64String(tb);
 		}
 		
 		/// <summary>
@@ -104,7 +104,7 @@ namespace cydavia.PortalClient
 		/// <returns>Decrypted text</returns>
 		public static string Decrypt(string Text, string Password)
 		{
-			byte[] tb = System.Text.Encoding.Unicode.GetBytes(base642String(Text));
+			byte[] tb = Convert.FromBase64String(Text);
 			byte[] pb = System.Text.Encoding.Unicode.GetBytes(Password);
 
 			int pp = -1;

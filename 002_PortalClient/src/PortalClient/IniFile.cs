@@ -138,12 +138,14 @@ namespace cydavia.PortalClient
 					System.IO.File.Delete(this.FileName);
 				}
 
-				StreamWriter inifile = new StreamWriter(FileName, false);
-				foreach (string key in this.Data.Keys)
+				using (StreamWriter inifile = new StreamWriter(FileName, false))
 				{
-					inifile.WriteLine(key + "=" + this[key]);
+					foreach (string key in this.Data.Keys)
+					{
+						inifile.WriteLine(key + "=" + this[key]);
+					}
+					inifile.Close();
 				}
-				inifile.Close();
 				return true;
 			}
 			catch

@@ -21,9 +21,8 @@ namespace cydavia.PortalClient
 				{
 					string filename = System.IO.Path.Combine(IsolatedFileSystem.AssemblyPath, "pudebug.log");
 					FileStream fsOut = new FileStream(filename, File.Exists(filename) ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-					StreamWriter writer = new StreamWriter(fsOut);
-					writer.WriteLine(DateTime.Now.ToString() + "\t" + Thread.CurrentThread.ManagedThreadId.ToString() + "\t" + text);
-					writer.Close();
+					using (StreamWriter writer = new StreamWriter(fsOut))
+						writer.WriteLine(DateTime.Now.ToString() + "\t" + Thread.CurrentThread.ManagedThreadId.ToString() + "\t" + text);
 				}
 			}
 			catch
@@ -41,9 +40,8 @@ namespace cydavia.PortalClient
 				try
 				{
 					FileStream fsOut = new FileStream(logfile, File.Exists(logfile) ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-					StreamWriter writer = new StreamWriter(fsOut);
-					writer.WriteLine(DateTime.Now.ToString() + "\t" + identifier + "\t" + Thread.CurrentThread.ManagedThreadId.ToString() + "\t" + text);
-					writer.Close();
+					using (StreamWriter writer = new StreamWriter(fsOut))
+						writer.WriteLine(DateTime.Now.ToString() + "\t" + identifier + "\t" + Thread.CurrentThread.ManagedThreadId.ToString() + "\t" + text);
 				}
 				catch(Exception ex)
 				{

@@ -74,7 +74,8 @@ namespace cydavia.PortalClient
 			if (!FireEvents)
 			{
 				byte[] ret = new byte[dec];
-				gz.Read(ret,0,ret.Length);
+				int got = 0, read;
+				while (got < ret.Length && (read = gz.Read(ret, got, ret.Length - got)) > 0) got += read;
 				gz.Close();
 				return ret;
 			}
@@ -92,7 +93,7 @@ namespace cydavia.PortalClient
 					read = gz.Read(buffer,0,len);
 					ms.Write(buffer,0,read);
 					pos += read;
-				} while (read >= len);
+				} while (read > 0);
 				gz.Close();
 				ms.Close();
 				return ms.ToArray();
