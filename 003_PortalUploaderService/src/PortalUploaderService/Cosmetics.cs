@@ -8,13 +8,14 @@ namespace Cosmetics {
  /// </summary>
  public static class MemoryManagement {
   [DllImport("kernel32.dll")]
-  private static extern bool SetProcessWorkingSetSize(IntPtr process, int minimumWorkingSetSize, int maximumWorkingSetSize);
+  private static extern bool SetProcessWorkingSetSize(IntPtr process, IntPtr minimumWorkingSetSize, IntPtr maximumWorkingSetSize);
 
   public static void FlushMemory() {
    GC.Collect();
    GC.WaitForPendingFinalizers();
    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-    SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+    using (Process process = Process.GetCurrentProcess())
+     SetProcessWorkingSetSize(process.Handle, (IntPtr)(-1), (IntPtr)(-1));
   }
  }
 }
