@@ -26,8 +26,9 @@ namespace cydavia.PortalClient {
     public static object SetObject(object obj) {
       MemoryStream memoryStream = new MemoryStream((byte[]) obj);
       SoapFormatter soapFormatter = new SoapFormatter();
-      soapFormatter.Binder = new SettingsBinder();
-      soapFormatter.SurrogateSelector = (SettingsBinder) soapFormatter.Binder;
+      SettingsBinder binder = new SettingsBinder();
+      soapFormatter.Binder = binder;
+      soapFormatter.SurrogateSelector = binder;
       return soapFormatter.Deserialize((Stream) memoryStream);
     }
     public object GetObject() {

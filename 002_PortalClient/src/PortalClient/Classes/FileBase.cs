@@ -53,8 +53,7 @@ namespace cydavia.PortalClient
 				GZip.Status -= CompressingProgressChangedEventHandler;
 				fs.Close();
 			}
-			SettingsBinder binder = new SettingsBinder();
-			return new System.Runtime.Serialization.Formatters.Soap.SoapFormatter { Binder = binder, SurrogateSelector = binder }.Deserialize(ms);
+			return FileClassBase.SetObject(ms.ToArray());
 		}
 
 		#endregion
