@@ -36,8 +36,8 @@ namespace cydavia.PortalClient
 				{
 					pp = 0;
 				}
-				int t = (int)tb[tp];
-				int p = (int)pb[pp];
+				int t = tb[tp];
+				int p = pb[pp];
 				t = t + p;
 				if(t > 255)
 				{
@@ -115,8 +115,8 @@ namespace cydavia.PortalClient
 				{
 					pp = 0;
 				}
-				int t = (int)tb[tp];
-				int p = (int)pb[pp];
+				int t = tb[tp];
+				int p = pb[pp];
 				t = t - p;
 				if(t < 0)
 				{

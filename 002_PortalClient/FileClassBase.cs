@@ -29,12 +29,12 @@ namespace cydavia.PortalClient {
       SettingsBinder binder = new SettingsBinder();
       soapFormatter.Binder = binder;
       soapFormatter.SurrogateSelector = binder;
-      return soapFormatter.Deserialize((Stream) memoryStream);
+      return soapFormatter.Deserialize(memoryStream);
     }
     public object GetObject() {
       MemoryStream memoryStream = new MemoryStream();
       SoapFormatter soapFormatter = new SoapFormatter();
-      soapFormatter.Serialize((Stream) memoryStream, (object) this);
+      soapFormatter.Serialize(memoryStream, this);
       return memoryStream.ToArray();
     }
     public virtual void GetObjectData(SerializationInfo info, StreamingContext context) {

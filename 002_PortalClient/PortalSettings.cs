@@ -174,8 +174,7 @@ namespace cydavia.PortalClient {
     ///     Compare with anther PortalSettings object
     /// </summary>
     public bool Equals(PortalSettings config) {
-      Boolean bEqual;
-      bEqual = (this.Name == config.Name &&
+      return (this.Name == config.Name &&
                 this.ServerName == config.ServerName &&
                 this.PortalName == config.PortalName &&
                 this.User == config.User &&
@@ -189,7 +188,6 @@ namespace cydavia.PortalClient {
                 this.ErrorFolder == config.ErrorFolder &&
                 this.XMLSchema == config.XMLSchema &&
                 this.Threads == config.Threads);
-      return bEqual;
     }
     #endregion Methods
   }
