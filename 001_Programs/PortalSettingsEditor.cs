@@ -204,23 +204,23 @@ namespace cydavia.PortalClient {
 				return;
 			try {
 				using (StreamReader sr = new StreamReader(ofd.FileName)) {
-					string[] aa = sr.ReadToEnd().Trim().Split("\n".ToCharArray());
-					foreach (string s in aa) {
-						if (s.Trim().IndexOf('=') > -1) {
-							string[] sss = s.Trim().Split("=".ToCharArray(), 2);
-							if (sss.Length == 2) {
-								switch (sss[0]) {
+					string[] lines = sr.ReadToEnd().Trim().Split("\n".ToCharArray());
+					foreach (string line in lines) {
+						if (line.Trim().IndexOf('=') > -1) {
+							string[] values = line.Trim().Split("=".ToCharArray(), 2);
+							if (values.Length == 2) {
+								switch (values[0]) {
 									case "server":
-										iServer.Text = sss[1];
+										iServer.Text = values[1];
 										break;
 									case "portal":
-										iPortal.Text = sss[1];
+										iPortal.Text = values[1];
 										break;
 									case "user":
-										iUser.Text = sss[1];
+										iUser.Text = values[1];
 										break;
 									case "pwd":
-										iPwd.Text = sss[1];
+										iPwd.Text = values[1];
 										break;
 								}
 							}
