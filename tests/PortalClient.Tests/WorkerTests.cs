@@ -14,7 +14,7 @@ using Xunit;
 namespace cydavia.PortalClient.Tests
 {
 	/// <summary>
-	/// Der Upload-Job: Worker, wie PortalService ihn startet, gegen das Portal-Server-Stand-in auf loopback.
+	/// Der Belegupload: Worker, wie PortalService ihn startet, gegen das Portal-Server-Stand-in auf loopback.
 	/// </summary>
 	public class WorkerTests : IDisposable
 	{
