@@ -43,17 +43,17 @@ namespace cydavia.PortalClient
 		{
 			System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
 			GZip.Status += CompressingProgressChangedEventHandler;
-			System.IO.MemoryStream ms;
+			byte[] data;
 			try
 			{
-				ms = new System.IO.MemoryStream(GZip.Decompress(fs));
+				data = GZip.Decompress(fs);
 			}
 			finally
 			{
 				GZip.Status -= CompressingProgressChangedEventHandler;
 				fs.Close();
 			}
-			return FileClassBase.SetObject(ms.ToArray());
+			return FileClassBase.SetObject(data);
 		}
 
 		#endregion

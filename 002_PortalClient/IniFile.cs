@@ -144,7 +144,6 @@ namespace cydavia.PortalClient
 					{
 						inifile.WriteLine(key + "=" + this[key]);
 					}
-					inifile.Close();
 				}
 				return true;
 			}
